@@ -1,0 +1,48 @@
+using System.Linq;
+using ConnectionSettings.Model;
+
+namespace ConnectionSettings.Controller
+{
+    public class HidSettingsController
+    {
+        private HidSettingsModel model;
+
+        public HidSettingsController(HidSettingsModel model)
+        {
+            this.model = model;
+        }
+
+        public void TryRestoreSelectedDeviceByPath(string storedDevicePath)
+        {
+            // Refresh so the path matches attached devices.
+            SearchHidDevices();
+
+            // With no path match, the search's selection stays.
+            HidDevice restored = model.AvailableDevices.Find(dev => dev.Path == storedDevicePath);
+            if (restored != null)
+            {
+                model.SelectedDevice = restored;
+            }
+        }
+        public void SearchHidDevices()
+        {
+            var newDevices = new System.Collections.Generic.List<HidDevice>();
+
+            foreach (var dev in VelbeFen.Communication.CommUsbHid.FindBEHDevices(false))
+            {
+                var hidDev = new HidDevice(dev.Name, dev.Path);
+                newDevices.Add(hidDev);
+            }
+
+            var oldDevices = model.AvailableDevices;
+            model.AvailableDevices = newDevices;
+
+            // Replaces the selection only when it was absent from the previous list; if no devices
+            // are found, the selection stays unchanged.
+            if (!oldDevices.Contains(model.SelectedDevice) && newDevices.Any())
+            {
+                model.SelectedDevice = newDevices[0];
+            }
+        }
+    }
+}
