@@ -210,7 +210,7 @@ namespace CanopenTunnel.Controller
                 }
                 try
                 {
-                    if (settingsSnapshot.ConnectionType == ConnectionSettings.Model.Enum.ConnectionType.E2CAN)
+                    if (settingsSnapshot.ConnectionType == ConnectionSettings.Model.Enum.ConnectionType.Ethernet)
                     {
                         if (connModel.Connection == CanopenTunnel.Model.Enum.Connection.Primary)
                         {
@@ -568,19 +568,19 @@ namespace CanopenTunnel.Controller
             int baudrate = 1000;
             switch (canBaudrate)
             {
-                case CanBaudrates.Baudrate_125kBaud:
+                case CanBaudrates.BAUD_125:
                     baudrate = 125;
                     break;
-                case CanBaudrates.Baudrate_250kBaud:
+                case CanBaudrates.BAUD_250:
                     baudrate = 250;
                     break;
-                case CanBaudrates.Baudrate_500kBaud:
+                case CanBaudrates.BAUD_500:
                     baudrate = 500;
                     break;
-                case CanBaudrates.Baudrate_800kBaud:
+                case CanBaudrates.BAUD_800:
                     baudrate = 800;
                     break;
-                case CanBaudrates.Baudrate_1MBaud:
+                case CanBaudrates.BAUD_1000:
                     baudrate = 1000;
                     break;
                 default:
@@ -593,7 +593,7 @@ namespace CanopenTunnel.Controller
             CanOpen canOpen = null;
             CommunicationSettingsBase commCfg = null;
 
-            if (connType == ConnectionType.E2CAN)
+            if (connType == ConnectionType.Ethernet)
             {
                 canOpen = new CanOpen(CanTransportProtocolType.CanOverHorch);
                 IPAddress ipAddress;

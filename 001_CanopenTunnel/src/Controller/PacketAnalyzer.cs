@@ -1,4 +1,4 @@
-using VelmetoElektronik.Communication;
+using VelbeFen.Communication;
 using CanopenTunnel.Model;
 using CanopenTunnel.Model.Enum;
 using System;

@@ -1,7 +1,7 @@
 using System;
 using System.Timers;
 using Serilog;
-using VelmetoElektronik.Communication;
+using VelbeFen.Communication;
 using CanopenTunnel.Model;
 using CanopenTunnel.Model.Enum;
 using CanopenTunnel.Model.Util;

@@ -52,9 +52,8 @@ namespace CanopenTunnel.Model
 
             _pingTimes = new List<long>();
             PdoThrottleActive = false;
-            // One drop flag per entry; 1024 entries cover every 11-bit CAN ID from 0 to 0x7FF at
-            // least twice over.
-            PdoThrottleDropPdo = new bool[1024];
+            // One drop flag per 11-bit CAN ID, 0 to 0x7FF.
+            PdoThrottleDropPdo = new bool[0x800];
         }
 
         public object CanOpenLockObject { get; private set; }

@@ -1,5 +1,4 @@
 using System.Windows;
-using Communication;
 
 namespace CanopenTunnel.View
 {

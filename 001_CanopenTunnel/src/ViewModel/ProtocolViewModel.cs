@@ -1,7 +1,6 @@
 using CanopenTunnel.Model;
 using CanopenTunnel.Model.Enum;
 using CanopenTunnel.Model.Util;
-using CanopenTunnel.View.Util;
 using System.CodeDom;
 using WpfHelper;
 

@@ -164,9 +164,10 @@ namespace ConnectionSettings.Controller {
                 // from this point on: no more repsponses shall be received. we are DONE
                 this.isReceiving = false;
                 
-                // Matches a MAC written with colons, for example "2B:2C:06:FF:99:36"; responses
-                // without one are listed as invalid and get no MACAddress.
-                System.Text.RegularExpressions.Regex macRegex = new System.Text.RegularExpressions.Regex( @"(([A-F]|[a-f]|[0-9]){2}:){5}([A-F]|[a-f]|[0-9]){2}");
+                // Matches a MAC written with colons, for example "2B:2C:06:FF:99:36", from a word
+                // boundary on, so the "AC" of "MAC:" is not taken; responses without one are listed
+                // as invalid and get no MACAddress.
+                System.Text.RegularExpressions.Regex macRegex = new System.Text.RegularExpressions.Regex( @"\b(([A-F]|[a-f]|[0-9]){2}:){5}([A-F]|[a-f]|[0-9]){2}");
                 // The first run of three or more digits counts as the firmware number, which could
                 // also be digits taken from the MAC.
                 System.Text.RegularExpressions.Regex fwRegex = new System.Text.RegularExpressions.Regex("([0-9]{3,})");

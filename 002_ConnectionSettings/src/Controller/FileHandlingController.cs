@@ -120,9 +120,10 @@ namespace ConnectionSettings.Controller
                             switch (dict.ElementAt(i).Key)
                             {
                                 case "SerialPorts":
-                                    // A port not found in the current SerialPorts list is skipped,
+                                    // The file holds the port number; a port whose name ("COM" +
+                                    // number) is not in the current SerialPorts list is skipped,
                                     // which keeps the selection at its earlier value.
-                                    if (!settingsModel.SerialSettingsModel.SerialPorts.Contains(dict.ElementAt(i).Value))
+                                    if (!settingsModel.SerialSettingsModel.SerialPorts.Contains("COM" + dict.ElementAt(i).Value))
                                     {
                                         //break here to ignore port value, since the serial port is not connected
                                         break;

@@ -34,12 +34,11 @@ namespace ConnectionSettings.Controller
                 newDevices.Add(hidDev);
             }
 
-            var oldDevices = model.AvailableDevices;
             model.AvailableDevices = newDevices;
 
-            // Replaces the selection only when it was absent from the previous list; if no devices
+            // Replaces the selection only when it is absent from the new list; if no devices
             // are found, the selection stays unchanged.
-            if (!oldDevices.Contains(model.SelectedDevice) && newDevices.Any())
+            if (!newDevices.Contains(model.SelectedDevice) && newDevices.Any())
             {
                 model.SelectedDevice = newDevices[0];
             }

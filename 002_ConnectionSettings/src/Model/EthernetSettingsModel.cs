@@ -1,6 +1,6 @@
 namespace ConnectionSettings.Model
 {
-    using ConnectionSettings.Model.Enum;
+    using global::ConnectionSettings.Model.Enum;
 
 
     using WpfHelper;

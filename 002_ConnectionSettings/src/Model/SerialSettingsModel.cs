@@ -2,7 +2,7 @@ namespace ConnectionSettings.Model
 {
     using System.Collections.Generic;
     
-    using ConnectionSettings.Model.Enum;
+    using global::ConnectionSettings.Model.Enum;
     
     using WpfHelper;
 

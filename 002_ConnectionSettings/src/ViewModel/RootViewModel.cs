@@ -1,8 +1,8 @@
 namespace ConnectionSettings.ViewModel
 {
     using System.Threading.Tasks;
-    using ConnectionSettings.Controller;
-    using ConnectionSettings.Model;
+    using global::ConnectionSettings.Controller;
+    using global::ConnectionSettings.Model;
 
 
     using WpfHelper;
@@ -63,7 +63,7 @@ namespace ConnectionSettings.ViewModel
 
             // The model raises CanBaudrate, but the view binds SelectedCanBaudrate, so the change
             // is forwarded under the other name.
-            AddChainedProperty(settingsModel, nameof(CanBaudrate), nameof(SelectedCanBaudrate));
+            AddChainedProperty(settingsModel, nameof(SettingsModel.CanBaudrate), nameof(SelectedCanBaudrate));
             AddChainedProperty(settingsModel, nameof(EnableCanBaudrate), nameof(EnableCanBaudrate));
             AddChainedProperty(settingsModel, nameof(SdoTimeout), nameof(SdoTimeout));
 

@@ -2,9 +2,9 @@ namespace ConnectionSettings.ViewModel
 {
     using System.Collections.Generic;
     using System.Threading.Tasks;
-    using ConnectionSettings.Controller;
-    using ConnectionSettings.Model;
-    using ConnectionSettings.Model.Enum;
+    using global::ConnectionSettings.Controller;
+    using global::ConnectionSettings.Model;
+    using global::ConnectionSettings.Model.Enum;
 
     using WpfHelper;
 

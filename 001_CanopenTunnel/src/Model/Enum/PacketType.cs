@@ -56,7 +56,7 @@ namespace CanopenTunnel.Model.Enum
         [ProtocolToolTipDescription("Function Code: 14\nCAN-ID Range: 0x700 - 0x77F\n\nExamples:\nNMT Error Control: 0x700 + Node-ID\n- Heartbeat\n- Node Guarding")]
         EC,
         [Description("LSS")]
-        [ProtocolToolTipDescription("Function Code: 15\nCAN-ID Range: 0x780 - 0x7FF\n\nExamples:\nLayer Setting Service Master: 0x7E4\nLayer Setting Service Slave: 0x7E5")]
+        [ProtocolToolTipDescription("Function Code: 15\nCAN-ID Range: 0x780 - 0x7FF\n\nExamples:\nLayer Setting Service Slave: 0x7E4\nLayer Setting Service Master: 0x7E5")]
         LSS,
     }
 }

@@ -32,10 +32,7 @@ namespace CanopenTunnel.Model.Serializable
 
         public bool SecondaryConnectionSDOCsForwarding { get; set; } = true;
 
-        /// <summary>
-        /// In the secondary direction SDOSc defaults to false, unlike in the primary direction.
-        /// </summary>
-        public bool SecondaryConnectionSDOScForwarding { get; set; }
+        public bool SecondaryConnectionSDOScForwarding { get; set; } = true;
 
         public bool SecondaryConnectionNMTForwarding { get; set; } = true;
 

@@ -17,7 +17,7 @@ namespace CanopenTunnel.Model.Util
         /// <typeparam name="T">type of enum</typeparam>
         /// <param name="value">value of enum in the range of defined enums</param>
         /// <returns>the description u want to be displayed</returns>
-        public static string GetDescription<T>(T value) where T : System.Enum
+        public static string GetDescription<T>(this T value) where T : System.Enum
         {
             if (value != null)
             {

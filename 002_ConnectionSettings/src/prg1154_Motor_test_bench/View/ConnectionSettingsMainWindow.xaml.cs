@@ -17,6 +17,7 @@ namespace prg1154_Motor_test_bench.View
         public ConnectionSettingsMainWindow()
         {
             InitializeComponent();
+            this.Loaded += (sender, e) => (this.DataContext as ConnectionSettings.ViewModel.RootViewModel)?.OnLoadCommand.Execute(null);
 
             callback = null;
             this.Closing += this.ConnectionSettingsMainWindow_Closing;
