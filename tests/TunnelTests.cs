@@ -186,14 +186,20 @@ namespace Tests
         }
 
         [Fact]
-        public async Task DisconnectResetRequestAndImportRunThroughTheMainCommands()
+        public async Task ResetRequestImportAndDisconnectRunThroughTheMainCommands()
         {
-            using var primaryGateway = new StandIn(PrimaryIp, "--nodes 10 --product-code 53");
+            using var primaryGateway = new StandIn(PrimaryIp, "--nodes 10 --product-code 53 --bus-load 20");
             using var secondaryGateway = new StandIn(SecondaryIp, "--mac 66:77:88:99:AA:BB");
             using var tunnel = new Tunnel();
             tunnel.UseGateways(PrimaryIp, SecondaryIp);
             tunnel.Connect();
-            Wait.Until(() => tunnel.ViewModel.CounterModel.PDOTxSecondaryCounter > 0 && tunnel.Primary.PingMax > 0 && tunnel.Primary.MaxBusLoad == 0, 3, "traffic and ping");
+            var counters = tunnel.ViewModel.CounterModel;
+            Wait.Until(() => counters.PDORxPrimaryCounter > 20 && tunnel.Primary.PingMax > 0 && tunnel.Primary.MaxBusLoad == 20, 4, "traffic, ping and bus load");
+
+            int received = counters.PDORxPrimaryCounter;
+            await tunnel.ViewModel.ResetStatisticsCommand.ExecuteAsync(null);
+            Assert.True(counters.PDORxPrimaryCounter < received);
+            Assert.Equal((0L, (ushort)0), (tunnel.Primary.PingMax, tunnel.Primary.MaxBusLoad));
 
             await tunnel.ViewModel.RequestLcLicenseCommand.ExecuteAsync(null);
             Assert.Equal(new[] { "LcLicenseRequest_66778899AABB.xml" }, Directory.GetFiles(CanopenTunnel.Controller.LicenseManager.RequestDirectory).Select(Path.GetFileName));
@@ -202,10 +208,9 @@ namespace Tests
 
             await tunnel.ViewModel.DisconnectCommand.ExecuteAsync(null);
             Assert.True(tunnel.Primary.Disconnected && tunnel.Secondary.Disconnected);
-            await tunnel.ViewModel.ResetStatisticsCommand.ExecuteAsync(null);
-            Assert.Equal((0, 0, 0L), (tunnel.ViewModel.CounterModel.PDOTxSecondaryCounter, tunnel.ViewModel.CounterModel.PDORxPrimaryCounter, tunnel.Primary.PingMax));
+            Assert.Null(tunnel.Secondary.CanOpen);
         }
-    
+
         [Fact]
         public async Task HelpOpensTheUserGuideWhenItIsPresent()
         {
