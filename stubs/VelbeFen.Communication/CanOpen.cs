@@ -7,7 +7,6 @@ using System.IO;
 using System.Net.Sockets;
 using System.Runtime.ExceptionServices;
 using System.Threading;
-using System.Threading.Tasks;
 
 namespace VelbeFen.Communication
 {

@@ -18,6 +18,7 @@ namespace WpfHelper
         private readonly Func<TModel, TViewModel> create;
         private readonly Action<TViewModel> removed;
         private readonly SynchronizationContext context;
+        private readonly List<TModel> modelsShown = new List<TModel>();
 
         /// <summary>
         /// Creates a view model for every model now in the collection and for each one added later;
@@ -69,7 +70,5 @@ namespace WpfHelper
                 }
             }
         }
-
-        private readonly List<TModel> modelsShown = new List<TModel>();
     }
 }

@@ -17,6 +17,9 @@ namespace CanopenTunnel.Controller
         private GatewaySearchController gatewaySearchController;
         private GatewaySearchModel gatewaySearchModel;
 
+        /// <summary>
+        /// The gateway search is 002's, filling gatewaySearchModel.
+        /// </summary>
         public ConnectionSettingsController(ConnectionSettingsModel connectionSettingsModel,
                                             UIConnSettings uiConnSettings,
                                             ConnSettingsFileController connSettingsFileController,

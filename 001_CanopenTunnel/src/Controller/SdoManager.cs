@@ -46,21 +46,33 @@ namespace CanopenTunnel.Controller
         public const int SdoInhibitTimerIndex = 0x21A4;
         public const int SdoInhibitTimerSubindex = 0x00;
 
+        /// <summary>
+        /// Whether a node answers at nodeId (its device type).
+        /// </summary>
         public static CommResult ProbeNodeId(ConnectionModel connModel, byte nodeId)
         {
             return Upload(connModel, nodeId, DeviceTypeIndex, DeviceTypeSubindex);
         }
 
+        /// <summary>
+        /// The gateway's product code.
+        /// </summary>
         public static CommResult ReadProductCode(ConnectionModel connModel)
         {
             return Upload(connModel, connModel.GatewayNodeId, IdentityIndex, ProductCodeSubindex);
         }
 
+        /// <summary>
+        /// The gateway's firmware version, major &lt;&lt; 8 | minor.
+        /// </summary>
         public static CommResult ReadFirmwareVersion(ConnectionModel connModel)
         {
             return Upload(connModel, connModel.GatewayNodeId, IdentityIndex, FirmwareVersionSubindex);
         }
 
+        /// <summary>
+        /// The gateway's serial number.
+        /// </summary>
         public static CommResult ReadSerialNumber(ConnectionModel connModel)
         {
             return Upload(connModel, connModel.GatewayNodeId, IdentityIndex, SerialNumberSubindex);
@@ -82,6 +94,9 @@ namespace CanopenTunnel.Controller
             return Upload(connModel, connModel.GatewayNodeId, LicenseUidIndex, word + 1);
         }
 
+        /// <summary>
+        /// The four PDO filters.
+        /// </summary>
         public static CommResult[] ReadPdoFilters(ConnectionModel connModel)
         {
             var results = new CommResult[PdoFilterCount];
@@ -92,6 +107,9 @@ namespace CanopenTunnel.Controller
             return results;
         }
 
+        /// <summary>
+        /// Writes the four PDO filters.
+        /// </summary>
         public static CommResult[] WritePdoFilters(ConnectionModel connModel, int[] filters)
         {
             var results = new CommResult[PdoFilterCount];
@@ -102,11 +120,17 @@ namespace CanopenTunnel.Controller
             return results;
         }
 
+        /// <summary>
+        /// The SDO inhibit time in ms.
+        /// </summary>
         public static CommResult ReadSdoInhibitTimer(ConnectionModel connModel)
         {
             return Upload(connModel, connModel.GatewayNodeId, SdoInhibitTimerIndex, SdoInhibitTimerSubindex);
         }
 
+        /// <summary>
+        /// Writes the SDO inhibit time in ms.
+        /// </summary>
         public static CommResult WriteSdoInhibitTimer(ConnectionModel connModel, int milliseconds)
         {
             return Download(connModel, SdoInhibitTimerIndex, SdoInhibitTimerSubindex, milliseconds, 2);
