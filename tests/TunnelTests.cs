@@ -119,7 +119,7 @@ namespace Tests
         }
 
         [Fact]
-        public void PingReportsDelayAndCanStatusBusOffWarnsAndBusLoadSwitchesThrottlingOn()
+        public async Task PingReportsDelayAndCanStatusBusOffWarnsAndBusLoadSwitchesThrottlingOnUntilDisconnect()
         {
             using var primaryGateway = new StandIn(PrimaryIp, "--product-code 53 --bus-load 40");
             using var secondaryGateway = new StandIn(SecondaryIp, "--can-status 0x80");
@@ -134,6 +134,9 @@ namespace Tests
             Wait.Until(() => tunnel.Primary.PingAvg > 0 && tunnel.Secondary.PingAvg > 0, 13, "the average delay");
             Assert.StartsWith("Delay: ", tunnel.ViewModel.PrimaryConnectionViewModel.PingAvg);
             Assert.True(tunnel.Primary.Connected);
+
+            await tunnel.ViewModel.DisconnectCommand.ExecuteAsync(null);
+            Assert.False(tunnel.Primary.PdoThrottleActive);
         }
 
         [Fact]

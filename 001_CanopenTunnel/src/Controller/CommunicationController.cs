@@ -368,6 +368,7 @@ namespace CanopenTunnel.Controller
             connModel.CriticalPingCounter = 0;
             connModel.CriticalPingError = false;
             connModel.BusLoad = 0;
+            connModel.PdoThrottleActive = false;
             connModel.BusOverloadIndicator = 0;
             connModel.CriticalBusOverload = false;
             connModel.IsGatewayNameRead = false;
