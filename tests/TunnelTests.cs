@@ -63,6 +63,7 @@ namespace Tests
             Assert.Equal((125, 47, 1234, "0A1B2C3D4E5F", "0123456789ABCDEF0123"), (tunnel.Primary.GatewayNodeId, tunnel.Primary.ProductCode, tunnel.Primary.SerialNumber, tunnel.Primary.MacAddr, tunnel.Primary.LicUid));
             // Inside the namespace every address is this machine's, so the gateway's own is the host's.
             Assert.Equal(("Connected", "E2CAN LC Gateway", "1.16", "License Invalid", PrimaryIp, PrimaryIp), (primary.ConectionState, primary.GatewayName, primary.GatewayFirmware, primary.LicenseStatus, primary.HostIP, primary.IP));
+            Assert.False(primary.CriticalPing);
             Assert.Equal((126, "E2CAN Gateway MK2", "1.2", "000000000000000003E8"), (tunnel.Secondary.GatewayNodeId, tunnel.ViewModel.SecondaryConnectionViewModel.GatewayName, tunnel.ViewModel.SecondaryConnectionViewModel.GatewayFirmware, tunnel.Secondary.LicUid));
             Assert.Equal(new[] { 10, 11 }, tunnel.Primary.VisibleNodes);
             Assert.Equal(new[] { 1, 2 }, tunnel.Secondary.VisibleNodes);
@@ -94,18 +95,39 @@ namespace Tests
         }
 
         [Fact]
+        public void AGatewayBelowItsMinimumFirmwareEndsTheSetupWithBothLinksDown()
+        {
+            using var primaryGateway = new StandIn(PrimaryIp, "--firmware 0x0100");
+            using var secondaryGateway = new StandIn(SecondaryIp);
+            using var tunnel = new Tunnel();
+            tunnel.UseGateways(PrimaryIp, SecondaryIp);
+            var commController = tunnel.ViewModel.MainController.CommController;
+            commController.PrepareConnection();
+            commController.UpdateIpData();
+            Assert.True(commController.ConnectPrimary() && commController.ConnectSecondary());
+
+            Assert.False(commController.AfterConnectionRoutine());
+
+            Assert.Equal("Invalid Firmware Version", tunnel.Primary.StatusMsg);
+            Assert.True(tunnel.Primary.ConnectionError && tunnel.Secondary.Disconnected);
+        }
+
+        [Fact]
         public async Task TunnelForwardsRemappedPdosCountsThemAndStopsATypeSwitchedOff()
         {
             using var primaryGateway = new StandIn(PrimaryIp, "--nodes 10");
             using var secondaryGateway = new StandIn(SecondaryIp, "--nodes 1,7");
             using var tunnel = new Tunnel();
             tunnel.UseGateways(PrimaryIp, SecondaryIp);
+            var raised = new System.Collections.Concurrent.ConcurrentDictionary<string, bool>();
+            tunnel.ViewModel.CounterModel.PropertyChanged += (sender, e) => raised[e.PropertyName] = true;
             tunnel.Connect();
 
             Wait.Until(() => primaryGateway.Received("183") > 3 && primaryGateway.Received("188") > 3 && secondaryGateway.Received("18A") > 3, 5, "remapped TPDOs");
             Assert.Equal(0, primaryGateway.Received("181"));
             Wait.Until(() => tunnel.Primary.TrafficPerSecondPDO > 0 && tunnel.Secondary.TrafficPerSecondPDO > 0, 3, "traffic per second");
             Assert.True(tunnel.ViewModel.CounterModel.PDORxSecondaryCounter > 3 && tunnel.ViewModel.CounterModel.PDOTxPrimaryCounter > 3);
+            Assert.True(raised.ContainsKey("TotalRxCounter") && raised.ContainsKey("TotalTxCounter"));
 
             tunnel.ViewModel.ApplicationSettingsViewModel.SecondaryConnectionPDOForwarding = false;
             await tunnel.ViewModel.ApplicationSettingsViewModel.ApplyApplicationSettingsCommand.ExecuteAsync(null);

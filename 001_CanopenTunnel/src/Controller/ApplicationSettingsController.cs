@@ -199,7 +199,7 @@ namespace CanopenTunnel.Controller
         {
             // StreamWriter defaults to UTF-8, which matches the encoding the reader uses. The file
             // is overwritten, not appended to.
-            StreamWriter writer = new StreamWriter(this.settingsFilepath);
+            using StreamWriter writer = new StreamWriter(this.settingsFilepath);
             XmlSerializer serializer = new XmlSerializer(typeof(SerializableSettingsModel));
             serializer.Serialize(writer, data);
             writer.Close();

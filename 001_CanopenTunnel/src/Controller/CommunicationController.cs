@@ -672,7 +672,7 @@ namespace CanopenTunnel.Controller
                 // the local address that routes to the gateway, and that address is then matched
                 // to an adapter. Port 7035 only fills the endpoint.
                 IPEndPoint remoteIPEndpoint = new IPEndPoint(IPAddress.Parse(RemoteIP), 7035);
-                Socket socket = new Socket(remoteIPEndpoint.AddressFamily, SocketType.Dgram, ProtocolType.Udp);
+                using Socket socket = new Socket(remoteIPEndpoint.AddressFamily, SocketType.Dgram, ProtocolType.Udp);
                 socket.Connect(remoteIPEndpoint);
                 var iPAddr = ((IPEndPoint)socket.LocalEndPoint).Address;
                 ip = iPAddr.ToString();
@@ -765,6 +765,12 @@ namespace CanopenTunnel.Controller
 
             GetGatewayFirmwareVersion(_mainModel.PrimaryConnModel);
             GetGatewayFirmwareVersion(_mainModel.SecondaryConnModel);
+
+            // A firmware below the minimum takes both links down, and the steps below need both.
+            if (_mainModel.PrimaryConnModel.CanOpen == null || _mainModel.SecondaryConnModel.CanOpen == null)
+            {
+                return false;
+            }
 
             DisableSdoInhibitTimer(_mainModel.PrimaryConnModel);
             DisableSdoInhibitTimer(_mainModel.SecondaryConnModel);
@@ -1189,7 +1195,7 @@ namespace CanopenTunnel.Controller
                 {
                     try
                     {
-                        if (connModel.ConnectionStatus != CanopenTunnel.Model.Enum.ConnectionStatus.Unknown || connModel.ConnectionStatus != CanopenTunnel.Model.Enum.ConnectionStatus.Error)
+                        if (connModel.ConnectionStatus != CanopenTunnel.Model.Enum.ConnectionStatus.Unknown && connModel.ConnectionStatus != CanopenTunnel.Model.Enum.ConnectionStatus.Error)
                         {
                             DisconnectBothConnections();
                         }

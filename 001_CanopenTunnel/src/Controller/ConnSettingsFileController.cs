@@ -158,7 +158,7 @@ namespace CanopenTunnel.Controller
             {
                 // A new StreamWriter truncates the existing file, so a failed Serialize call can
                 // leave it partly written.
-                StreamWriter writer = new StreamWriter(_settingsFilepath);
+                using StreamWriter writer = new StreamWriter(_settingsFilepath);
                 XmlSerializer serializer = new XmlSerializer(typeof(SerializableConnectionSettings));
                 serializer.Serialize(writer, data);
                 writer.Close();

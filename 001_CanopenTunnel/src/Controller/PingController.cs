@@ -161,10 +161,6 @@ namespace CanopenTunnel.Controller
                 (connModel.Connection == Connection.Secondary))
             {
                 int connIndex = getConnectionIndex(connModel);
-                // The stopwatch is stopped on any packet reaching this point, even one from
-                // another node that is then ignored, so such a packet can shorten the measured
-                // ping time.
-                _pingModel[connIndex].Stopwatch.Stop();
                 // The low 7 bits of a CAN identifier are the node id; replies from any node other
                 // than the gateway are dropped.
                 if ((canPacket.CobId & 0x7F) != connModel.GatewayNodeId)
@@ -172,6 +168,8 @@ namespace CanopenTunnel.Controller
 
                 if (_pingModel[connIndex].IsPingObject(canPacket))
                 {
+                    // Only the ping reply itself stops the stopwatch; other packets leave it running.
+                    _pingModel[connIndex].Stopwatch.Stop();
                     // Timing is processed before the data, so the ping statistics are updated even
                     // if the payload later fails to decode.
                     ProcessPingObject(connModel);

@@ -100,13 +100,11 @@ namespace CanopenTunnel.Controller
 
         private void ReadXMLSettings()
         {
-            StreamReader reader = new StreamReader(_settingsFilepath, System.Text.Encoding.UTF8);
+            using StreamReader reader = new StreamReader(_settingsFilepath, System.Text.Encoding.UTF8);
             XmlSerializer sReader = new XmlSerializer(typeof(SerializableSettingsModel));
             // The entire SerializableSettingsModel object is replaced, so references to the old
             // instance held elsewhere become stale.
             _mainModel.SerializableSettingsModel = (SerializableSettingsModel)sReader.Deserialize(reader);
-            // The reader is only closed when deserialization succeeds; an exception skips this
-            // line.
             reader.Close();
         }
 
@@ -354,8 +352,8 @@ namespace CanopenTunnel.Controller
 
         private (bool success, int major, int minor) getMsVcpp142Version()
         {
-            // Key is opened read-only and never disposed in this method.
-            RegistryKey key = Registry.LocalMachine.OpenSubKey("SOFTWARE\\Classes\\Installer\\Dependencies\\Microsoft.VS.VC_RuntimeAdditionalVSU_amd64,v14");
+            // Key is opened read-only and disposed when this method returns.
+            using RegistryKey key = Registry.LocalMachine.OpenSubKey("SOFTWARE\\Classes\\Installer\\Dependencies\\Microsoft.VS.VC_RuntimeAdditionalVSU_amd64,v14");
             if (key == null)
             {
                 Serilog.Log.Error(LogManager.BuildLogMessage("SettingsController", "Registry Key 'SOFTWARE\\Classes\\Installer\\Dependencies\\Microsoft.VS.VC_RuntimeAdditionalVSU_amd64,v14' not found!"));

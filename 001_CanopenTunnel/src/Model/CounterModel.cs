@@ -154,6 +154,7 @@ namespace CanopenTunnel.Model
                 // string. Renaming the property without updating this string breaks bindings to it
                 // silently.
                 RaisePropertyChangedEvent("TotalRxPrimaryCounter");
+                RaisePropertyChangedEvent(nameof(TotalRxCounter));
             }
         }
 
@@ -228,6 +229,7 @@ namespace CanopenTunnel.Model
                 _totalRxSecondaryCounter = value;
                 // The event name must match the property name, as it is passed as a string.
                 RaisePropertyChangedEvent("TotalRxSecondaryCounter");
+                RaisePropertyChangedEvent(nameof(TotalRxCounter));
             }
         }
 
@@ -305,6 +307,7 @@ namespace CanopenTunnel.Model
                 _totalTxPrimaryCounter = value;
                 // The event name must match the property name, as it is passed as a string.
                 RaisePropertyChangedEvent("TotalTxPrimaryCounter");
+                RaisePropertyChangedEvent(nameof(TotalTxCounter));
             }
         }
 
@@ -378,6 +381,7 @@ namespace CanopenTunnel.Model
                 _totalTxSecondaryCounter = value;
                 // The event name must match the property name, as it is passed as a string.
                 RaisePropertyChangedEvent("TotalTxSecondaryCounter");
+                RaisePropertyChangedEvent(nameof(TotalTxCounter));
             }
         }
 

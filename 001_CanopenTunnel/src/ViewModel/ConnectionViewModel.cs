@@ -387,10 +387,7 @@ namespace CanopenTunnel.ViewModel {
 		/// Returns if the ping is too critical.
 		/// </summary>
 		public bool CriticalPing {
-			// Operator precedence groups this as (CriticalPingError && Error) ||
-			// ConnectedOrWarning. So the result is also true whenever the status is connected or
-			// warning, whatever the ping flag is.
-			get { return _connectionModel.CriticalPingError && Error || ConnectedOrWarning; }
+			get { return _connectionModel.CriticalPingError && (Error || ConnectedOrWarning); }
 		}
 
 		/// <summary>
