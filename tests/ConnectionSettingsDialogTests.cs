@@ -115,6 +115,10 @@ namespace Tests
             Environment.SetEnvironmentVariable("STANDIN_HID_DEVICES", "Pad C|/dev/hid-c;Pad D|/dev/hid-d");
             await usb.SearchHIDCommand.ExecuteAsync(null);
             Assert.Equal("/dev/hid-c", usb.DevicePath);
+
+            Environment.SetEnvironmentVariable("STANDIN_HID_DEVICES", null);
+            await usb.SearchHIDCommand.ExecuteAsync(null);
+            Assert.Null(usb.DevicePath);
         }
 
         [Fact]

@@ -83,8 +83,7 @@ namespace ConnectionSettings.Controller {
         /// </summary>
         private string configureRequest;
         /// <summary>
-        /// Never cleared between runs, so an answer from an earlier configuration still counts as
-        /// an answer in a later one.
+        /// Cleared at the start of each configuration, so only an answer to this run counts.
         /// </summary>
         private string configureResponse;
 
@@ -93,10 +92,10 @@ namespace ConnectionSettings.Controller {
             this.receiveBuffer = new byte[RECV_BUFFER_SIZE];
             // gather the network addresses which are not loopback
             this.localIpAddresses = new List<System.Net.IPAddress>();
-            // Covers every non-loopback host address, IPv6 included; an IPv6 address fails to bind
-            // on the IPv4 send socket and only adds an entry to errors.
+            // Covers every non-loopback IPv4 host address, the only ones the IPv4 send socket can
+            // bind.
             foreach (IPAddress ip in Dns.GetHostEntry(Dns.GetHostName()).AddressList) {
-                if (!ip.Equals(IPAddress.Loopback) && !ip.Equals(IPAddress.IPv6Loopback))
+                if (ip.AddressFamily == AddressFamily.InterNetwork && !ip.Equals(IPAddress.Loopback))
                 {
                     localIpAddresses.Add(ip);
                 }
@@ -154,6 +153,7 @@ namespace ConnectionSettings.Controller {
                         this.sendSocket.SendTo(requestbuffer, this.ipRemoteBroadcastEndPoint);
                         this.sendSocket.Close();
                     } catch (Exception e) {
+                        this.sendSocket?.Close();
                         this.errors.Add(e);
                     }
                 }
@@ -162,7 +162,9 @@ namespace ConnectionSettings.Controller {
                 Thread.Sleep(this.searchTimeout);
 
                 // from this point on: no more repsponses shall be received. we are DONE
-                this.isReceiving = false;
+                lock (this.searchResponses) {
+                    this.isReceiving = false;
+                }
                 
                 // Matches a MAC written with colons, for example "2B:2C:06:FF:99:36", from a word
                 // boundary on, so the "AC" of "MAC:" is not taken; responses without one are listed
@@ -216,9 +218,9 @@ namespace ConnectionSettings.Controller {
             } finally {
                 // cleanup
                 try {
-                    // If sendSocket is already null (no interface, or it is closed), the exception
-                    // skips the receiveSocket close; the empty catch hides that.
-                    this.sendSocket.Close();
+                    // sendSocket is null when there is no interface; the receive socket is closed
+                    // all the same.
+                    this.sendSocket?.Close();
                     this.sendSocket = null;
                     this.receiveSocket.Close();
                     this.receiveSocket = null;
@@ -250,15 +252,19 @@ namespace ConnectionSettings.Controller {
                     UdpResponse response = new UdpResponse(respData, ((IPEndPoint) sender).Address);
                     // List.Contains uses the IEquatable Equals, so a device answering on several
                     // interfaces is listed once per distinct text and sender.
-                    if (!this.searchResponses.Contains(response)) {
-                        this.searchResponses.Add(response);                       
+                    lock (this.searchResponses) {
+                        if (this.isReceiving && !this.searchResponses.Contains(response)) {
+                            this.searchResponses.Add(response);
+                        }
                     }
                 }
             } catch (Exception e) {
                 this.errors.Add(e);
             } finally {
-                // ask for more responses
-                this.receiveSocket.BeginReceiveFrom(this.receiveBuffer, 0, RECV_BUFFER_SIZE, SocketFlags.None, ref this.remoteBroadcastEndPoint, new AsyncCallback(this.udpReceiveCallback_Search), null);
+                // ask for more responses, unless the search has closed the socket meanwhile
+                try {
+                    this.receiveSocket?.BeginReceiveFrom(this.receiveBuffer, 0, RECV_BUFFER_SIZE, SocketFlags.None, ref this.remoteBroadcastEndPoint, new AsyncCallback(this.udpReceiveCallback_Search), null);
+                } catch (ObjectDisposedException) { }
             }
         }
 
@@ -267,6 +273,7 @@ namespace ConnectionSettings.Controller {
            
             bool success = false;
             bool configsyntaxerror = false;
+            configureResponse = null;
 
             try {
                 // form configure request string
@@ -334,7 +341,7 @@ namespace ConnectionSettings.Controller {
             } finally {
                 // cleanup
                 try {
-                    this.sendSocket.Close();
+                    this.sendSocket?.Close();
                     this.sendSocket = null;
                     this.receiveSocket.Close();
                     this.receiveSocket = null;

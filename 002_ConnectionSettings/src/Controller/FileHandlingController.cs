@@ -81,8 +81,8 @@ namespace ConnectionSettings.Controller
 
 
         /// <summary>
-        /// A line without "=" or a repeated key throws, and the catch then returns only the keys
-        /// read so far; a missing file gives an empty dictionary.
+        /// A line without "=" is skipped and a repeated key keeps its last value; a missing file
+        /// gives an empty dictionary.
         /// </summary>
         private Dictionary<string, string> readFile(string path)
         {
@@ -93,8 +93,12 @@ namespace ConnectionSettings.Controller
                 foreach (string line in configIniLines)
                 {
                     var lineArray = line.Split('=');
+                    if (lineArray.Length < 2)
+                    {
+                        continue;
+                    }
                     // Only the text between the first and second "=" is kept as the value.
-                    dict.Add(lineArray[0], lineArray[1]);
+                    dict[lineArray[0]] = lineArray[1];
                 }
             }
             catch (Exception) { }
@@ -104,7 +108,7 @@ namespace ConnectionSettings.Controller
         public void loadData()
         {
 
-            // An empty result, whether from no file or a failing first line, leads to the
+            // An empty result, whether from no file or no line with "=", leads to the
             // write-default branch below.
             Dictionary<string, string> dict = readFile(exePath);
             if (dict.Count > 0)

@@ -37,10 +37,10 @@ namespace ConnectionSettings.Controller
             model.AvailableDevices = newDevices;
 
             // Replaces the selection only when it is absent from the new list; if no devices
-            // are found, the selection stays unchanged.
-            if (!newDevices.Contains(model.SelectedDevice) && newDevices.Any())
+            // are found, nothing stays selected.
+            if (!newDevices.Contains(model.SelectedDevice))
             {
-                model.SelectedDevice = newDevices[0];
+                model.SelectedDevice = newDevices.FirstOrDefault();
             }
         }
     }

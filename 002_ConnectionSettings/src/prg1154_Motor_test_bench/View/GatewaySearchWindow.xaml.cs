@@ -74,14 +74,14 @@ namespace prg1154_Motor_test_bench.View
         }
 
         /// <summary>
-        /// Runs the modal dialog on the UI thread and blocks the caller until it ends; the returned
-        /// value is the field set to null in the constructor, not the dialog result.
+        /// Runs the modal dialog on the UI thread and blocks the caller until it ends; returns the
+        /// dialog result.
         /// </summary>
         public new Nullable<bool> ShowDialog()
         {
            Dispatcher.Invoke(new Action(() =>
            {
-               base.ShowDialog();
+               returnValue = base.ShowDialog();
            }));
             return returnValue;
         }
