@@ -440,7 +440,7 @@ namespace CanopenTunnel.Controller
         private void ScanNodes_ProcessRxCanPacket(CanPacket canPacket, ConnectionModel connModel)
         {
             int nodeId;
-            if (PacketAnalyzer.IsSdoResponse(canPacket, 0x1000, 0, out nodeId))
+            if (PacketAnalyzer.IsSdoResponse(canPacket, SdoManager.DeviceTypeIndex, SdoManager.DeviceTypeSubindex, out nodeId))
             {
                 connModel.AddVisibleNode(nodeId);
             }
@@ -882,7 +882,7 @@ namespace CanopenTunnel.Controller
             // Probes the candidate gateway ids from 126 down to 120 and keeps the first one that
             // answers. If none answers, the loop exits with nodeID at 119, which is never stored;
             // 255 is stored instead.
-            for (nodeID = 126; nodeID >= 120; --nodeID)
+            for (nodeID = ConnectionModel.GatewayNodeIdMax; nodeID >= ConnectionModel.GatewayNodeIdMin; --nodeID)
             {
                 readResult = SdoManager.ProbeNodeId(connModel, nodeID);
                 if (readResult.Success)
@@ -900,7 +900,7 @@ namespace CanopenTunnel.Controller
             {
                 // 255 is outside the probed range and stands for an unknown gateway id.
                 // AfterConnectionRoutine relies on IsValidGatewayNodeId to stop on it.
-                connModel.GatewayNodeId = (int)byte.MaxValue;
+                connModel.GatewayNodeId = ConnectionModel.UnassignedNodeId;
                 Serilog.Log.Error(LogManager.BuildLogMessage("CommunicationController.GetGatewayNodeId", connModel.Connection, "NodeId=UNKNOWN"));
                 // The placeholder text means no read produced an error message, so StatusMsg is
                 // left as it was.
@@ -926,16 +926,16 @@ namespace CanopenTunnel.Controller
             // Sends one unattended upload of object 0x1000 sub 0 to each node id from 1 to 125 on
             // both buses, skipping each bus's own gateway. Answers arrive only through the scan
             // handlers attached just above.
-            for (nodeId = 1; nodeId < 126; nodeId++)
+            for (nodeId = ConnectionModel.SlaveNodeIdMin; nodeId < 126; nodeId++)
             {
                 if (nodeId != primaryConnModel.GatewayNodeId)
                 {
-                    primaryConnModel.CanOpen.UnattendedSdoUl(nodeId, 0x1000, 0x00);
+                    primaryConnModel.CanOpen.UnattendedSdoUl(nodeId, SdoManager.DeviceTypeIndex, SdoManager.DeviceTypeSubindex);
                 }
 
                 if (nodeId != secondaryConnModel.GatewayNodeId)
                 {
-                    secondaryConnModel.CanOpen.UnattendedSdoUl(nodeId, 0x1000, 0x00);
+                    secondaryConnModel.CanOpen.UnattendedSdoUl(nodeId, SdoManager.DeviceTypeIndex, SdoManager.DeviceTypeSubindex);
                 }
 
                 // The 1 ms pause spaces the requests so roughly 125 uploads per bus are not sent
@@ -988,15 +988,15 @@ namespace CanopenTunnel.Controller
             {
                 int productCode = readResult.Value;
                 string productName;
-                switch (productCode)
+                switch ((GatewayProductCode)productCode)
                 {
-                    case 47:
+                    case GatewayProductCode.E2CAN_LC_Gateway:
                         productName = "E2CAN LC Gateway";
                         break;
-                    case 53:
+                    case GatewayProductCode.E2CAN_Gateway_MK2:
                         productName = "E2CAN Gateway MK2";
                         break;
-                    case 59:
+                    case GatewayProductCode.Smart_IO:
                         productName = "Smart I/O";
                         break;
                     default:
@@ -1171,17 +1171,17 @@ namespace CanopenTunnel.Controller
                 // The minimum firmware depends on the product code read earlier: 0x0110 for code
                 // 47 and 0x0100 for codes 53 and 59. Any other code is always rejected, so
                 // GetGatewayProductCode must run before this check.
-                switch (connModel.ProductCode)
+                switch ((GatewayProductCode)connModel.ProductCode)
                 {
-                    case 47:
+                    case GatewayProductCode.E2CAN_LC_Gateway:
                         validFwVers = (fullFirmwareVersion >= 0x0110);
                         Serilog.Log.Debug(LogManager.BuildLogMessage("CommunicationController.EvaluateGatewayFirmwareVersion", connModel.Connection, "E2CAN LC Gateway: validFwVers=" + validFwVers));
                         break;
-                    case 53:
+                    case GatewayProductCode.E2CAN_Gateway_MK2:
                         validFwVers = (fullFirmwareVersion >= 0x0100);
                         Serilog.Log.Debug(LogManager.BuildLogMessage("CommunicationController.EvaluateGatewayFirmwareVersion", connModel.Connection, "E2CAN Gateway MK2: validFwVers=" + validFwVers));
                         break;
-                    case 59:
+                    case GatewayProductCode.Smart_IO:
                         validFwVers = (fullFirmwareVersion >= 0x0100);
                         Serilog.Log.Debug(LogManager.BuildLogMessage("CommunicationController.EvaluateGatewayFirmwareVersion", connModel.Connection, "Smart I/O: validFwVers=" + validFwVers));
                         break;
