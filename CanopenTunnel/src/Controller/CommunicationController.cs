@@ -981,8 +981,7 @@ namespace CanopenTunnel.Controller
 
         private void GetGatewayProductCode(ConnectionModel connModel)
         {
-            var readResult = new CommResult(false, 0, readResultInitString);
-            readResult = SdoManager.ReadProductCode(connModel);
+            var readResult = SdoManager.ReadProductCode(connModel);
 
             if (readResult.Success)
             {
@@ -1121,8 +1120,7 @@ namespace CanopenTunnel.Controller
         {
             SdoManager.WriteSdoInhibitTimer(connModel, 0);//0ms
 
-            var readResult = new CommResult(false, 0, readResultInitString);
-            readResult = SdoManager.ReadSdoInhibitTimer(connModel);
+            var readResult = SdoManager.ReadSdoInhibitTimer(connModel);
 
             if (readResult.Success)
             {
@@ -1136,8 +1134,7 @@ namespace CanopenTunnel.Controller
 
         private void GetGatewayFirmwareVersion(ConnectionModel connModel)
         {
-            var readResult = new CommResult(false, 0, readResultInitString);
-            readResult = SdoManager.ReadFirmwareVersion(connModel);
+            var readResult = SdoManager.ReadFirmwareVersion(connModel);
 
             if (readResult.Success)
             {
@@ -1226,8 +1223,7 @@ namespace CanopenTunnel.Controller
 
         private void GetGatewayName(ConnectionModel connModel)
         {
-            var readResult = new CommResult(false, 0, readResultInitString);
-            readResult = SdoManager.ReadProductCode(connModel);
+            var readResult = SdoManager.ReadProductCode(connModel);
             if (readResult.Success)
             {
                 connModel.GatewayName = readResult.Value;
@@ -1242,11 +1238,7 @@ namespace CanopenTunnel.Controller
 
         private void SetPDOFilters(ConnectionModel connModel) //for throttling
         {
-            var readResult = new CommResult[] { new CommResult(false, 0, readResultInitString)
-                                                 , new CommResult(false, 0, readResultInitString)
-                                                 , new CommResult(false, 0, readResultInitString)
-                                                 , new CommResult(false, 0, readResultInitString) };
-            readResult = SdoManager.ReadPdoFilters(connModel);
+            var readResult = SdoManager.ReadPdoFilters(connModel);
 
             if (readResult[0].Success &&
                 readResult[1].Success &&

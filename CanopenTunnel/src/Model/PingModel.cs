@@ -33,7 +33,7 @@ namespace CanopenTunnel.Model
                 //This is really inefficient, since every time we need to disable normal tunnel traffic to fetch the value.
                 //As part of an optimisation, the Mk2 Gateway was updated to read 3220 directly from memory and send it via SDO reply.
                 //If this is the case, we can consider the motion card has no delay. Otherwise, we assume there may be a translation delay.
-                if (connModel.GatewayFirmwareVersion.Version >= (ushort)0x010C) //v1.12
+                if (connModel.GatewayFirmwareVersion.Version >= 0x010C) //v1.12
                 {
                     this.PingObjects.Add(new PingObject(0x4220, 0x10, PingObject.PingObjectType.BusLoad));
                 }

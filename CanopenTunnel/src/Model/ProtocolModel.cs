@@ -43,18 +43,14 @@ namespace CanopenTunnel.Model
         {
             get
             {
-                //get the description
-                string description = EnumHelper.GetDescription(ProtocolType);
-                return description;
+                return EnumHelper.GetDescription(ProtocolType);
             }
         }
         public string ProtocolDescription
         {
             get
             {
-                //get the description
-                string description = EnumHelper.GetToolTipDescription(ProtocolType);
-                return description;
+                return EnumHelper.GetToolTipDescription(ProtocolType);
             }
         }
 

@@ -50,8 +50,7 @@ namespace ConnectionSettings.Controller
             string directoryPath;
             if (!string.IsNullOrEmpty(fileHandlingModel.ConnectionSettingsFilePath))
             {
-                directoryPath = fileHandlingModel.ConnectionSettingsFilePath;
-                directoryPath = Path.GetDirectoryName(directoryPath);
+                directoryPath = Path.GetDirectoryName(fileHandlingModel.ConnectionSettingsFilePath);
                 if (!string.IsNullOrEmpty(fileHandlingModel.ConnectionSettingsFileName))
                 {
                     directoryPath = directoryPath + @"\" + fileHandlingModel.ConnectionSettingsFileName;
@@ -60,12 +59,9 @@ namespace ConnectionSettings.Controller
                 {
                     directoryPath = directoryPath + @"\" + "ConnectionSettings.ini";
                 }
-                Uri test = new Uri(directoryPath);
-                directoryPath = test.LocalPath;
-                return directoryPath;
+                return new Uri(directoryPath).LocalPath;
             }
-            string path = Assembly.GetEntryAssembly().Location;
-            path = Path.GetDirectoryName(path);
+            string path = Path.GetDirectoryName(Assembly.GetEntryAssembly().Location);
             if (!string.IsNullOrEmpty(fileHandlingModel.ConnectionSettingsFileName))
             {
                 path = path + @"\" + fileHandlingModel.ConnectionSettingsFileName;
@@ -74,9 +70,7 @@ namespace ConnectionSettings.Controller
             {
                 path = path + @"\" + "ConnectionSettings.ini";
             }
-            Uri uri = new Uri(path);
-            path = uri.LocalPath;
-            return path;
+            return new Uri(path).LocalPath;
         }
 
 

@@ -152,7 +152,7 @@ namespace ConnectionSettings.ViewModel
         {
             get
             {
-                return (settingsModel.ConnectionType == ConnectionType.Ethernet) ? true : false;
+                return settingsModel.ConnectionType == ConnectionType.Ethernet;
             }
         }
 

@@ -96,7 +96,7 @@ namespace ConnectionSettings.ViewModel
         {
             get
             {
-                return (model.SelectedIndex > -1) ? true : false;
+                return model.SelectedIndex > -1;
             }
         }
         
