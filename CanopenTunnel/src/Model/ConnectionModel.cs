@@ -393,7 +393,7 @@ namespace CanopenTunnel.Model
             get
             {
                 // Only product codes 0x35 and 0x3B count as Mk2.
-                return (ProductCode == (int)GatewayProductCode.E2CAN_Gateway_MK2 || ProductCode == (int)GatewayProductCode.Smart_IO);
+                return (ProductCode == 0x35 || ProductCode == 0x3B);
             }
         }
 
